@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Biss.Log.Producer.Logging;
+using Size = System.Windows.Size;
+
+namespace TALVEVO.MediaStorage.Helper {
+    public class VideoMetadataExtractorPreviewImages
+    {
+        public string ImageThumbnail { get; set; }
+        public string ImageHeigh { get; set; }
+        public string ImageLow { get; set; }
+    }
+
+    public class VideoMetadataExtractor {
+        private readonly MediaPlayer _player;
+
+        public VideoMetadataExtractor() {
+            _player = new MediaPlayer {
+                Volume = 0,
+                ScrubbingEnabled = true
+            };
+        }
+
+        public long TotalTimeSyncPoints { get; private set; }
+
+        public static int GetTimeSyncPoints(string videoFile) {
+            var self = new VideoMetadataExtractor();
+            return (int)self.SetSource(videoFile);
+        }
+
+        private string GetTmpPngFile() {
+            FileInfo fi = new FileInfo(System.IO.Path.GetRandomFileName());
+            string name = fi.Name.Replace(fi.Extension, "").Trim() + ".png";
+            return System.IO.Path.Combine(System.IO.Path.GetTempPath(), name);
+        }
+
+        private void GetImageFrame(int with, int heigh,string fileName, BitmapFrame image)
+        {
+            var renderTargetBitmap = new RenderTargetBitmap(with, heigh, 96, 96, PixelFormats.Pbgra32);
+            var drawingVisual = new DrawingVisual();
+
+            using (var context = drawingVisual.RenderOpen()) {
+                RenderOptions.SetBitmapScalingMode(drawingVisual, BitmapScalingMode.HighQuality);
+                context.DrawImage(image, new Rect(new Point((with * -1)/2D, 0), new Size(with * 2, heigh)));
+            }
+
+            renderTargetBitmap.Render(drawingVisual);
+
+            var bitmapFrame = BitmapFrame.Create(renderTargetBitmap).GetCurrentValueAsFrozen() as BitmapFrame;
+
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(bitmapFrame);
+
+            using (var file = new FileStream(fileName, FileMode.Create)) {
+                encoder.Save(file);
+            }
+        }
+
+        public long SetSource(string path) {
+            _lastImage = null;
+            Log.LogInfo($"VideoDataExtractor: Loading Video {path}");
+            _player.Open(new Uri(path));
+            _player.Play();
+            _player.Pause();
+            int timeOut = 0;
+            do {
+                Thread.Sleep(50);
+                timeOut++;
+                //timeout 5 sec
+                if (timeOut > 100) {
+                    break;
+                }
+
+            } while (!_player.HasVideo);
+
+            if (_player.HasVideo) {
+                try {
+                    TotalTimeSyncPoints = Convert.ToInt64((_player.NaturalDuration.TimeSpan.TotalMilliseconds * 1000) / 100000);
+                } catch {
+                    TotalTimeSyncPoints = -1;
+                    Log.LogError($"VideoDataExtractor: Loading Video {path} failed. No access to NaturalDuration!");
+                }
+            }
+
+            return TotalTimeSyncPoints;
+        }
+
+        private MemoryStream _lastImage;
+
+        private BitmapFrame GetThumbnailFrame(double seconds) {
+            var time = TimeSpan.FromSeconds(seconds);
+            _player.Position = time;
+            _player.Play();
+            _player.Pause();
+
+            MemoryStream encoderResult;
+            BitmapFrame bitmapFrame;
+
+            var count = 0;
+            while (true) {
+                var naturalWidth = _player.NaturalVideoWidth;
+                var naturalHeight = _player.NaturalVideoHeight;
+                var renderTargetBitmap = new RenderTargetBitmap(naturalWidth, naturalHeight, 96, 96, PixelFormats.Pbgra32);
+                var drawingVisual = new DrawingVisual();
+                using (var context = drawingVisual.RenderOpen()) {
+                    context.DrawVideo(_player, new Rect(0, 0, naturalWidth, naturalHeight));
+                }
+
+                renderTargetBitmap.Render(drawingVisual);
+
+                bitmapFrame = BitmapFrame.Create(renderTargetBitmap).GetCurrentValueAsFrozen() as BitmapFrame;
+
+                var encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(bitmapFrame);
+
+                encoderResult = new MemoryStream();
+                encoder.Save(encoderResult);
+
+                if (_lastImage == null) _lastImage = encoderResult;
+
+                var image = encoderResult.GetBuffer();
+                var lastImage = _lastImage.GetBuffer();
+
+                var sameImage = lastImage.Length == image.Length;
+                int index;
+                for (index = 0; sameImage && index < lastImage.Length; index++) {
+                    if (lastImage[index] != image[index]) {
+                        sameImage = false;
+                        break;
+                    }
+                }
+
+                if (!sameImage) {
+                    break;
+                }
+
+                count++;
+                if (count > 10) {
+                    break;
+                }
+                
+                Task.Delay(100);
+            }
+
+            _lastImage = encoderResult;
+
+            return bitmapFrame;
+        }
+
+        public VideoMetadataExtractorPreviewImages GenerateThumbnailStripsAndPreview(int strips)
+        {
+            if (strips <= 1)
+                return null;
+
+            List<BitmapFrame> frames = new List<BitmapFrame>(strips);
+            double totalSecs = _player.NaturalDuration.TimeSpan.TotalSeconds;
+            double step = totalSecs / (strips - 1);
+            for (int s = 0; s < strips; s++)
+            {
+                frames.Add(GetThumbnailFrame(step * s));
+            }
+            
+            string result1 = GetTmpPngFile();
+            string result2 = GetTmpPngFile();
+            string result3 = GetTmpPngFile();
+
+            Log.LogInfo($"VideoDataExtractor: Processing strips to {result1}");
+            try {
+                GenerateStrip(frames, true, result1);
+            } catch (Exception ex) {
+                Log.LogError($"VideoDataExtractor: Processing strips failed: {ex}");
+                result1 = "";
+            }
+
+            Log.LogInfo($"VideoDataExtractor: Processing preview image heigh res to {result2}");
+            try {
+                GetImageFrame(135,  76, result2, frames[0]);
+            } catch (Exception ex) {
+                Log.LogError($"VideoDataExtractor: Processing preview image heigh res failed: {ex}");
+                result2 = "";
+            }
+
+            Log.LogInfo($"VideoDataExtractor: Processing preview image low res to {result3}");
+            try {
+                GetImageFrame(110, 62, result3, frames[0]);
+            } catch (Exception ex) {
+                Log.LogError($"VideoDataExtractor: Processing preview image low res failed: {ex}");
+                result3 = "";
+            }
+
+            return new VideoMetadataExtractorPreviewImages {
+                ImageThumbnail = result1,
+                ImageHeigh = result2,
+                ImageLow = result3
+            };
+        }
+
+
+        private void GenerateStrip(List<BitmapFrame> frames, bool forward, string filename) {
+            List<BitmapFrame> tmplist = new List<BitmapFrame>(frames);
+            if (!forward)
+                tmplist.Reverse();
+
+            var renderTargetBitmap = new RenderTargetBitmap(84, 53 * tmplist.Count, 96, 96, PixelFormats.Pbgra32);
+            var drawingVisual = new DrawingVisual();
+            using (var context = drawingVisual.RenderOpen())
+            {
+                RenderOptions.SetBitmapScalingMode(drawingVisual, BitmapScalingMode.HighQuality);
+                for (var i = 0; i < tmplist.Count; i++) {
+                    if (forward)
+                        context.DrawImage(tmplist[i], new Rect(new Point(-126 + 84, i * 53), new Size(168, 53)));
+                    else
+                    {
+                        context.DrawImage(tmplist[i], new Rect(new Point(-126, i * 53), new Size(168, 53)));
+                        context.DrawImage(tmplist[i], new Rect(new Point(42, i * 53), new Size(168, 53)));
+                    }
+                }
+            }
+
+            renderTargetBitmap.Render(drawingVisual);
+
+            var bitmapFrame = BitmapFrame.Create(renderTargetBitmap).GetCurrentValueAsFrozen() as BitmapFrame;
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(bitmapFrame);
+            using (var file = new FileStream(filename, FileMode.Create)) {
+                encoder.Save(file);
+            }
+        }
+
+        
+    }
+}
