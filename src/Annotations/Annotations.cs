@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 
 namespace TALVEVO.MediaStorage.Annotations {
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property)]

@@ -8,6 +8,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using JetBrains.Annotations;
 using TALVEVO.MediaStorage.Annotations;
 
 namespace TALVEVO.MediaStorage.VideoStorage
