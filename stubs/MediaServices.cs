@@ -293,12 +293,8 @@ namespace Microsoft.WindowsAzure.MediaServices.Client
 
         private SharedAccessBlobPolicy Policy(DateTime? startTime, DateTime expiryTime)
         {
-            return new SharedAccessBlobPolicy
-            {
-                SharedAccessStartTime = startTime ?? DateTime.UtcNow,
-                SharedAccessExpiryTime = expiryTime,
-                Permissions = _policy.Permissions
-            };
+            var start = startTime ?? DateTime.UtcNow;
+            return Policy(start, expiryTime - start, (AccessPermissions) _policy.Permissions);
         }
 
         /// <summary>
