@@ -27,6 +27,8 @@ namespace TALVEVO.MediaStorage.Tests
             var name = "clip-" + Guid.NewGuid().ToString("N");
             var id = Azurite.PutAsset(name, "clip.mp4", Video);
             var picture = Azurite.PutAsset("poster", "poster.png", Video);
+            var pair = Azurite.PutAsset(name + "-pair", "a.mp4", Video);
+            Azurite.Blobs.GetContainerReference(pair).GetBlockBlobReference("b.mp4").UploadText("b");
             var assets = new AzureAssets();
             var events = new List<string>();
             assets.PropertyChanged += (sender, args) => events.Add(args.PropertyName);
@@ -43,16 +45,18 @@ namespace TALVEVO.MediaStorage.Tests
             Assert.DoesNotContain(assets.AzureVideos, v => v.Id == picture);
             var locator = Azurite.Asset(id).Locators.Single();
             Assert.Equal(AccessPermissions.Read | AccessPermissions.List, locator.AccessPolicy.Permissions);
-            var download = @"C:\tmp\Videos\" + name;
-            Assert.Equal(Video, File.ReadAllBytes(download));
-            File.Delete(download);
+            Assert.Equal(Video, File.ReadAllBytes(@"C:\tmp\Videos\" + name + "_clip.mp4"));
+            Assert.Equal(Video, File.ReadAllBytes(@"C:\tmp\Videos\" + name + "-pair_a.mp4"));
+            Assert.Equal("b", File.ReadAllText(@"C:\tmp\Videos\" + name + "-pair_b.mp4"));
             Assert.True(assets.Loaded);
             Assert.False(assets.Loading);
             Assert.Equal(new[] {"AzureVideos", "LoadFinish"}, events);
 
             Assert.True(assets.Load());
             Assert.Single(Azurite.Asset(id).Locators);
-            File.Delete(download);
+            Assert.Empty(Azurite.Asset(picture).Locators);
+            foreach (var file in new[] {"_clip.mp4", "-pair_a.mp4", "-pair_b.mp4"})
+                File.Delete(@"C:\tmp\Videos\" + name + file);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -31,7 +30,9 @@ namespace TALVEVO.MediaStorage.Helper {
 
         public static int GetTimeSyncPoints(string videoFile) {
             var self = new VideoMetadataExtractor();
-            return (int)self.SetSource(videoFile);
+            var points = (int)self.SetSource(videoFile);
+            self._player.Close();
+            return points;
         }
 
         private string GetTmpPngFile() {
@@ -145,7 +146,7 @@ namespace TALVEVO.MediaStorage.Helper {
                     break;
                 }
                 
-                Task.Delay(100);
+                Thread.Sleep(100);
             }
 
             _lastImage = encoderResult;

@@ -114,6 +114,9 @@ namespace TALVEVO.MediaStorage.VideoStorage
             {
                 foreach (var f in a.AssetFiles)
                 {
+                    // Only .mp4 files are listed, so other files need no locator.
+                    if (!f.Name.Contains(".mp4"))
+                        continue;
                     // flag becomes true once a locator yields an .mp4 URL that is still valid in
                     // 40 days. Locators that expire sooner are skipped.
                     var flag = false;
@@ -158,10 +161,10 @@ namespace TALVEVO.MediaStorage.VideoStorage
                             };
                             f.DownloadProgressChanged += (sender, args) => Debug.WriteLine(args.Progress);
 
-                            // Downloads synchronously into a file named after the asset, so Load
-                            // blocks until each video is stored. Progress goes to the debug
-                            // output.
-                            f.Download(@"C:\tmp\Videos\" + a.Name);
+                            // Downloads synchronously into a file named after the asset and the
+                            // file, so Load blocks until each video is stored. Progress goes to the
+                            // debug output.
+                            f.Download(@"C:\tmp\Videos\" + a.Name + "_" + f.Name);
 
                             azureVideos.Add(video);
                             System.Diagnostics.Debug.WriteLine(video);
@@ -220,7 +223,7 @@ namespace TALVEVO.MediaStorage.VideoStorage
         /// </summary>
         private void DeleteAsset(IAsset asset)
         {
-            System.Diagnostics.Debug.WriteLine("Deleting the Asset {0}", asset.Id);
+            System.Diagnostics.Debug.WriteLine($"Deleting the Asset {asset.Id}");
             asset.Delete();
             if (null == GetAsset(asset.Id))
                 System.Diagnostics.Debug.WriteLine("Deleted the Asset");

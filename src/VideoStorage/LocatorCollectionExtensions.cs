@@ -74,6 +74,7 @@ namespace TALVEVO.MediaStorage.VideoStorage
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    assetLocator = null;
                 }
             return assetLocator;
         }
