@@ -41,14 +41,14 @@ namespace TALVEVO.MediaStorage.Helper {
             return System.IO.Path.Combine(System.IO.Path.GetTempPath(), name);
         }
 
-        private void GetImageFrame(int with, int heigh,string fileName, BitmapFrame image)
+        private void GetImageFrame(int width, int height,string fileName, BitmapFrame image)
         {
-            var renderTargetBitmap = new RenderTargetBitmap(with, heigh, 96, 96, PixelFormats.Pbgra32);
+            var renderTargetBitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
             var drawingVisual = new DrawingVisual();
 
             using (var context = drawingVisual.RenderOpen()) {
                 RenderOptions.SetBitmapScalingMode(drawingVisual, BitmapScalingMode.HighQuality);
-                context.DrawImage(image, new Rect(new Point((with * -1)/2D, 0), new Size(with * 2, heigh)));
+                context.DrawImage(image, new Rect(new Point((width * -1)/2D, 0), new Size(width * 2, height)));
             }
 
             renderTargetBitmap.Render(drawingVisual);
@@ -167,38 +167,38 @@ namespace TALVEVO.MediaStorage.Helper {
                 frames.Add(GetThumbnailFrame(step * s));
             }
             
-            string result1 = GetTmpPngFile();
-            string result2 = GetTmpPngFile();
-            string result3 = GetTmpPngFile();
+            string imageThumbnail = GetTmpPngFile();
+            string imageHigh = GetTmpPngFile();
+            string imageLow = GetTmpPngFile();
 
-            Log.LogInfo($"VideoDataExtractor: Processing strips to {result1}");
+            Log.LogInfo($"VideoDataExtractor: Processing strips to {imageThumbnail}");
             try {
-                GenerateStrip(frames, true, result1);
+                GenerateStrip(frames, true, imageThumbnail);
             } catch (Exception ex) {
                 Log.LogError($"VideoDataExtractor: Processing strips failed: {ex}");
-                result1 = "";
+                imageThumbnail = "";
             }
 
-            Log.LogInfo($"VideoDataExtractor: Processing preview image heigh res to {result2}");
+            Log.LogInfo($"VideoDataExtractor: Processing preview image heigh res to {imageHigh}");
             try {
-                GetImageFrame(135,  76, result2, frames[0]);
+                GetImageFrame(135,  76, imageHigh, frames[0]);
             } catch (Exception ex) {
                 Log.LogError($"VideoDataExtractor: Processing preview image heigh res failed: {ex}");
-                result2 = "";
+                imageHigh = "";
             }
 
-            Log.LogInfo($"VideoDataExtractor: Processing preview image low res to {result3}");
+            Log.LogInfo($"VideoDataExtractor: Processing preview image low res to {imageLow}");
             try {
-                GetImageFrame(110, 62, result3, frames[0]);
+                GetImageFrame(110, 62, imageLow, frames[0]);
             } catch (Exception ex) {
                 Log.LogError($"VideoDataExtractor: Processing preview image low res failed: {ex}");
-                result3 = "";
+                imageLow = "";
             }
 
             return new VideoMetadataExtractorPreviewImages {
-                ImageThumbnail = result1,
-                ImageHeigh = result2,
-                ImageLow = result3
+                ImageThumbnail = imageThumbnail,
+                ImageHeigh = imageHigh,
+                ImageLow = imageLow
             };
         }
 
