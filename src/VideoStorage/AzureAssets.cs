@@ -66,8 +66,7 @@ namespace TALVEVO.MediaStorage.VideoStorage
         /// </summary>
         public void DeleateAllAssets()
         {
-            var ass = _context.Assets;
-            foreach (var a in ass) a.Delete();
+            foreach (var a in _context.Assets) a.Delete();
             AzureVideos = new ObservableCollection<AzureVideoData>();
         }
 
@@ -197,12 +196,8 @@ namespace TALVEVO.MediaStorage.VideoStorage
         {
             System.Diagnostics.Debug.WriteLine("Neuer Locator wird erzeugt für: " + asset.Name);
 
-            IAccessPolicy policy = null;
-            ILocator locator = null;
-
-            policy = _context.AccessPolicies.Create("days2000", TimeSpan.FromDays(2000), AccessPermissions.Read | AccessPermissions.List );
-            locator = _context.Locators.CreateLocator(LocatorType.Sas, asset, policy, DateTime.UtcNow.AddMinutes(-5));
-             
+            var policy = _context.AccessPolicies.Create("days2000", TimeSpan.FromDays(2000), AccessPermissions.Read | AccessPermissions.List );
+            _context.Locators.CreateLocator(LocatorType.Sas, asset, policy, DateTime.UtcNow.AddMinutes(-5));
         }
 
         /// <summary>
