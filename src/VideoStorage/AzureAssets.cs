@@ -116,9 +116,9 @@ namespace TALVEVO.MediaStorage.VideoStorage
                     // Only .mp4 files are listed, so other files need no locator.
                     if (!f.Name.Contains(".mp4"))
                         continue;
-                    // flag becomes true once a locator yields an .mp4 URL that is still valid in
-                    // 40 days. Locators that expire sooner are skipped.
-                    var flag = false;
+                    // hasLongLivedLocator becomes true once a locator yields an .mp4 URL that is
+                    // still valid in 40 days. Locators that expire sooner are skipped.
+                    var hasLongLivedLocator = false;
                     foreach (var loc in a.Locators)
                     {
                         var url = BuildFileSasUrl(f, loc);
@@ -126,21 +126,21 @@ namespace TALVEVO.MediaStorage.VideoStorage
                         {
                             if (loc.ExpirationDateTime < DateTime.Now.AddDays(40))
                                 continue;
-                            flag = true;
+                            hasLongLivedLocator = true;
                             break;
                         }
                     }
                     // Without such a locator, a new 2000-day locator is added before the URL is
                     // chosen.
-                    if (!flag)
+                    if (!hasLongLivedLocator)
                     {
                         CreateLocator(a);
                     }
                     // Picks the locator with the latest expiry. For example, of two locators
                     // ending in 30 and 2000 days, the 2000-day one supplies both the URL and
                     // EndDate.
-                    var d = a.Locators.Max(loc => loc.ExpirationDateTime);
-                    var locator = a.Locators.FirstOrDefault(loc => loc.ExpirationDateTime == d);
+                    var latestExpiry = a.Locators.Max(loc => loc.ExpirationDateTime);
+                    var locator = a.Locators.FirstOrDefault(loc => loc.ExpirationDateTime == latestExpiry);
 
                     if (null != locator)
                     {
